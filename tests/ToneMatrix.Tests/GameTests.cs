@@ -1,0 +1,113 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Xunit;
+
+namespace ToneMatrix.Tests
+{
+    // MonoGame runs one Game at a time: a later one gets no audio once the first is disposed,
+    // and its game loop can crash while the first is alive. So all tests share one Game1.
+    public class GameFixture
+    {
+        public readonly Game1 Game = new Game1();
+        public readonly List<(SoundEffect, float)> FirstFrameSounds;
+
+        public GameFixture()
+        {
+            Game.RunOneFrame();
+            FieldInfo effect = typeof(SoundEffectInstance).GetField("_effect", BindingFlags.NonPublic | BindingFlags.Instance);
+            FirstFrameSounds = GameTests.Playing().ConvertAll(sound => ((SoundEffect)effect.GetValue(sound), sound.Pitch));
+        }
+    }
+
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameFixture> { }
+
+    [Collection("Game")]
+    public class GameTests
+    {
+        static readonly Color Dim = new Color(65, 65, 65), DimSilver = new Color(48, 48, 48);
+
+        readonly GameFixture fixture;
+        readonly Game1 game;
+        readonly Matrix pad;
+
+        public GameTests(GameFixture fixture)
+        {
+            this.fixture = fixture;
+            game = fixture.Game;
+            pad = (Matrix)typeof(Game1).GetField("pad", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
+            pad.clear();
+        }
+
+        internal static List<SoundEffectInstance> Playing() =>
+            (List<SoundEffectInstance>)typeof(SoundEffect).Assembly
+                .GetType("Microsoft.Xna.Framework.Audio.SoundEffectInstancePool")
+                .GetField("_playingInstances", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+
+        // Runs a frame and reads what it drew.
+        Color[] Frame()
+        {
+            game.RunOneFrame();
+            Color[] screen = new Color[800 * 480];
+            game.GraphicsDevice.GetBackBufferData(screen);
+            return screen;
+        }
+
+        [Fact]
+        public void StartPlaysStartSoundAnOctaveDownAndDrawsGrid()
+        {
+            SoundEffect start = game.Content.Load<SoundEffect>("sound/start");
+            Assert.Equal(new[] { (start, -1.0f) }, fixture.FirstFrameSounds);
+
+            Color[] screen = Frame();
+            Color At(int x, int y) => screen[y * 800 + x];
+            for (int x = 0; x < 16; x++)
+                for (int y = 0; y < 10; y++)
+                {
+                    Assert.Equal(x == pad.playColumn ? DimSilver : Dim, At(x * 48 + 24, y * 48 + 24));
+                    Assert.Equal(Color.Black, At(x * 48, y * 48 + 24));
+                }
+            Assert.Equal(Color.Black, At(790, 240));
+        }
+
+        [Fact]
+        public void SweepStepsEveryFourthFramePlaysLitCellsAndWraps()
+        {
+            pad.playColumn = 14;
+            pad.elapsedTime = 0;
+            pad.nodes[14, 0].toggle();
+            pad.nodes[14, 9].toggle();
+            pad.nodes[15, 5].toggle();
+            pad.nodes[0, 3].toggle();
+            List<SoundEffectInstance> playing = Playing();
+            int before = playing.Count;
+            GameTime frame = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(33));
+
+            for (int i = 0; i < 3; i++)
+                pad.Update(frame);
+            Assert.Equal(14, pad.playColumn);
+            Assert.Equal(before, playing.Count);
+            pad.Update(frame);
+            Assert.Equal(15, pad.playColumn);
+            Assert.Equal(new[] { 0.4043f, -1.0f }, playing.GetRange(before, playing.Count - before).ConvertAll(s => s.Pitch));
+
+            for (int i = 0; i < 4; i++)
+                pad.Update(frame);
+            Assert.Equal(0, pad.playColumn);
+            Assert.Equal(-0.181f, Assert.Single(playing.GetRange(before + 2, playing.Count - before - 2)).Pitch);
+
+            for (int x = 1; x < 16; x++)
+                pad.nodes[x, 3].toggle();
+            Color[] screen = Frame();
+            Color At(int x, int y) => screen[(y * 48 + 24) * 800 + x * 48 + 24];
+            int column = pad.playColumn, other = (column + 1) % 16;
+            Assert.Equal(Color.Blue, At(column, 3));
+            Assert.Equal(DimSilver, At(column, 4));
+            Assert.Equal(Color.White, At(other, 3));
+            Assert.Equal(Dim, At(other, 4));
+        }
+    }
+}
