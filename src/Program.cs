@@ -6,6 +6,7 @@ namespace ToneMatrix
         {
             using (Game1 game = new Game1())
             {
+                game.Components.Add(new PhoneInput(game));
                 game.Run();
             }
         }

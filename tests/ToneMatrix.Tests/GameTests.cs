@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Input.Touch;
 using Xunit;
 
 namespace ToneMatrix.Tests
@@ -16,6 +18,8 @@ namespace ToneMatrix.Tests
 
         public GameFixture()
         {
+            // The way the phone-input stand-in lets mouse touches make gestures.
+            TouchPanel.EnableMouseGestures = true;
             Game.RunOneFrame();
             FieldInfo effect = typeof(SoundEffectInstance).GetField("_effect", BindingFlags.NonPublic | BindingFlags.Instance);
             FirstFrameSounds = GameTests.Playing().ConvertAll(sound => ((SoundEffect)effect.GetValue(sound), sound.Pitch));
@@ -29,6 +33,11 @@ namespace ToneMatrix.Tests
     public class GameTests
     {
         static readonly Color Dim = new Color(65, 65, 65), DimSilver = new Color(48, 48, 48);
+
+        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
+        [DllImport("libSDL2-2.0.so.0")] static extern IntPtr SDL_JoystickOpen(int deviceIndex);
+        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
+        [DllImport("libSDL2-2.0.so.0")] static extern void SDL_PumpEvents();
 
         readonly GameFixture fixture;
         readonly Game1 game;
@@ -54,6 +63,32 @@ namespace ToneMatrix.Tests
             Color[] screen = new Color[800 * 480];
             game.GraphicsDevice.GetBackBufferData(screen);
             return screen;
+        }
+
+        // Hands TouchPanel a mouse touch the way the phone-input stand-in does.
+        static void Touch(TouchLocationState state, float x, float y)
+        {
+            typeof(TouchPanel).GetMethod("AddEvent", BindingFlags.NonPublic | BindingFlags.Static, null,
+                    new[] { typeof(int), typeof(TouchLocationState), typeof(Vector2), typeof(bool) }, null)
+                .Invoke(null, new object[] { 0, state, new Vector2(x, y), true });
+        }
+
+        void Tap(float x, float y)
+        {
+            Touch(TouchLocationState.Pressed, x, y);
+            game.RunOneFrame();
+            Touch(TouchLocationState.Released, x, y);
+            game.RunOneFrame();
+        }
+
+        List<(int, int)> Lit()
+        {
+            List<(int, int)> lit = new List<(int, int)>();
+            for (int x = 0; x < 16; x++)
+                for (int y = 0; y < 10; y++)
+                    if (pad.nodes[x, y].isSet())
+                        lit.Add((x, y));
+            return lit;
         }
 
         [Fact]
@@ -108,6 +143,65 @@ namespace ToneMatrix.Tests
             Assert.Equal(DimSilver, At(column, 4));
             Assert.Equal(Color.White, At(other, 3));
             Assert.Equal(Dim, At(other, 4));
+        }
+
+        [Fact]
+        public void TapTogglesTheCellUnderItAndEdgesGoLeftAndUp()
+        {
+            Tap(5 * 48 + 20, 7 * 48 + 30);
+            Assert.Equal(new[] { (5, 7) }, Lit());
+            Tap(5 * 48 + 1, 7 * 48 + 47);
+            Assert.Empty(Lit());
+
+            Tap(48, 96);
+            Assert.Equal(new[] { (0, 1) }, Lit());
+            Tap(780, 100);
+            Assert.Equal(new[] { (0, 1) }, Lit());
+        }
+
+        [Fact]
+        public void DragClearsTheGrid()
+        {
+            pad.nodes[0, 0].toggle();
+            pad.nodes[7, 4].toggle();
+            pad.nodes[15, 9].toggle();
+
+            Touch(TouchLocationState.Pressed, 100, 100);
+            game.RunOneFrame();
+            Touch(TouchLocationState.Moved, 200, 150);
+            game.RunOneFrame();
+            Touch(TouchLocationState.Released, 200, 150);
+            game.RunOneFrame();
+
+            Assert.Empty(Lit());
+        }
+
+        // Holds Back down on a virtual game controller; gives up after 100 frames.
+        class BackButton : GameComponent
+        {
+            public int Frames;
+            public readonly IntPtr Controller = SDL_JoystickOpen(SDL_JoystickAttachVirtual(1, 6, 15, 0));
+            public BackButton(Game game) : base(game) { }
+            public override void Update(GameTime gameTime)
+            {
+                SDL_JoystickSetVirtualButton(Controller, 4, 1);
+                if (++Frames == 100)
+                    Game.Exit();
+            }
+        }
+
+        [Fact]
+        public void BackExitsTheGame()
+        {
+            BackButton back = new BackButton(game);
+            game.Components.Add(back);
+
+            game.Run();
+            game.Components.Remove(back);
+            SDL_JoystickSetVirtualButton(back.Controller, 4, 0);
+            SDL_PumpEvents();
+
+            Assert.InRange(back.Frames, 1, 99);
         }
     }
 }
