@@ -14,16 +14,16 @@ namespace ToneMatrix
     class PhoneInput : GameComponent
     {
         const string Sdl = "libSDL2-2.0.so.0";
-        [DllImport(Sdl)] static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
-        [DllImport(Sdl)] static extern IntPtr SDL_JoystickOpen(int deviceIndex);
-        [DllImport(Sdl)] static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
+        [DllImport(Sdl)] internal static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
+        [DllImport(Sdl)] internal static extern IntPtr SDL_JoystickOpen(int deviceIndex);
+        [DllImport(Sdl)] internal static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
 
         // TouchPanel.AddEvent is internal; there is no public way to hand it a touch.
-        static readonly MethodInfo addEvent = typeof(TouchPanel).GetMethod("AddEvent",
+        internal static readonly MethodInfo addEvent = typeof(TouchPanel).GetMethod("AddEvent",
             BindingFlags.Static | BindingFlags.NonPublic, null,
             new[] { typeof(int), typeof(TouchLocationState), typeof(Vector2), typeof(bool) }, null);
 
-        IntPtr backButtonPad;
+        readonly IntPtr backButtonPad;
         bool fingerDown;
 
         public PhoneInput(Game game) : base(game)

@@ -34,9 +34,6 @@ namespace ToneMatrix.Tests
     {
         static readonly Color Dim = new Color(65, 65, 65), DimSilver = new Color(48, 48, 48);
 
-        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickAttachVirtual(int type, int naxes, int nbuttons, int nhats);
-        [DllImport("libSDL2-2.0.so.0")] static extern IntPtr SDL_JoystickOpen(int deviceIndex);
-        [DllImport("libSDL2-2.0.so.0")] static extern int SDL_JoystickSetVirtualButton(IntPtr joystick, int button, byte value);
         [DllImport("libSDL2-2.0.so.0")] static extern void SDL_PumpEvents();
 
         readonly GameFixture fixture;
@@ -68,9 +65,7 @@ namespace ToneMatrix.Tests
         // Hands TouchPanel a mouse touch the way the phone-input stand-in does.
         static void Touch(TouchLocationState state, float x, float y)
         {
-            typeof(TouchPanel).GetMethod("AddEvent", BindingFlags.NonPublic | BindingFlags.Static, null,
-                    new[] { typeof(int), typeof(TouchLocationState), typeof(Vector2), typeof(bool) }, null)
-                .Invoke(null, new object[] { 0, state, new Vector2(x, y), true });
+            PhoneInput.addEvent.Invoke(null, new object[] { 0, state, new Vector2(x, y), true });
         }
 
         void Tap(float x, float y)
@@ -180,11 +175,11 @@ namespace ToneMatrix.Tests
         class BackButton : GameComponent
         {
             public int Frames;
-            public readonly IntPtr Controller = SDL_JoystickOpen(SDL_JoystickAttachVirtual(1, 6, 15, 0));
+            public readonly IntPtr Controller = PhoneInput.SDL_JoystickOpen(PhoneInput.SDL_JoystickAttachVirtual(1, 6, 15, 0));
             public BackButton(Game game) : base(game) { }
             public override void Update(GameTime gameTime)
             {
-                SDL_JoystickSetVirtualButton(Controller, 4, 1);
+                PhoneInput.SDL_JoystickSetVirtualButton(Controller, 4, 1);
                 if (++Frames == 100)
                     Game.Exit();
             }
@@ -198,7 +193,7 @@ namespace ToneMatrix.Tests
 
             game.Run();
             game.Components.Remove(back);
-            SDL_JoystickSetVirtualButton(back.Controller, 4, 0);
+            PhoneInput.SDL_JoystickSetVirtualButton(back.Controller, 4, 0);
             SDL_PumpEvents();
 
             Assert.InRange(back.Frames, 1, 99);
