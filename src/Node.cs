@@ -41,7 +41,7 @@ namespace ToneMatrix
         }
         public void Draw(SpriteBatch spriteBatch, Color tint)
         {
-            spriteBatch.Draw(Texture, Position, new Color(tint.R * lighting, tint.G * lighting, tint.B * lighting));
+            spriteBatch.Draw(Texture, Position, new Color(tint.ToVector3() * lighting));
         }
 
         public void Play()

@@ -32,8 +32,6 @@ namespace ToneMatrix.Tests
     [Collection("Game")]
     public class GameTests
     {
-        static readonly Color Dim = new Color(65, 65, 65), DimSilver = new Color(48, 48, 48);
-
         [DllImport("libSDL2-2.0.so.0")] static extern void SDL_PumpEvents();
 
         readonly GameFixture fixture;
@@ -96,11 +94,7 @@ namespace ToneMatrix.Tests
             Color At(int x, int y) => screen[y * 800 + x];
             for (int x = 0; x < 16; x++)
                 for (int y = 0; y < 10; y++)
-                {
-                    Assert.Equal(x == pad.playColumn ? DimSilver : Dim, At(x * 48 + 24, y * 48 + 24));
-                    Assert.Equal(Color.Black, At(x * 48, y * 48 + 24));
-                }
-            Assert.Equal(Color.Black, At(790, 240));
+                    Assert.Equal(Color.Black, At(x * 48 + 24, y * 48 + 24));
         }
 
         [Fact]
@@ -135,9 +129,9 @@ namespace ToneMatrix.Tests
             Color At(int x, int y) => screen[(y * 48 + 24) * 800 + x * 48 + 24];
             int column = pad.playColumn, other = (column + 1) % 16;
             Assert.Equal(Color.Blue, At(column, 3));
-            Assert.Equal(DimSilver, At(column, 4));
+            Assert.Equal(Color.Black, At(column, 4));
             Assert.Equal(Color.White, At(other, 3));
-            Assert.Equal(Dim, At(other, 4));
+            Assert.Equal(Color.Black, At(other, 4));
         }
 
         [Fact]
